@@ -1,0 +1,7 @@
+namespace Updater.BusinessRules.SecurityForExchange.BasesDistribution
+{
+    public enum BasesDistributionEvents
+    {
+        BasesFetchedForRetranslation = 0,
+    }
+}
