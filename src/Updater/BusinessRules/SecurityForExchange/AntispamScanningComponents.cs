@@ -1,12 +1,9 @@
 using System.IO;
 using Enterprise.Common;
 using Enterprise.Common.Aop;
-using Enterprise.Common.Diagnostics;
-using Enterprise.Common.Diagnostics.Checks;
 using Enterprise.Common.Localizing;
 using Enterprise.Common.Logging;
 using Enterprise.Common.Scanning;
-using Enterprise.Common.Scheduling.Platform;
 using Enterprise.Common.Utilities;
 using Enterprise.Scanning.Antispam;
 using Enterprise.Updater.Tasks;

@@ -152,7 +152,7 @@ namespace Updater.BusinessRules.SecurityForExchange.BasesDistribution
         private void ProcessHttpRequest(HttpListenerContext context)
         {
             // for backslashes normalization
-            var requestedKey = context.Request.RawUrl.Replace("/", "\\").Trim('\\');
+            var requestedKey = context.Request.RawUrl.Replace('/', Path.DirectorySeparatorChar).Trim(Path.DirectorySeparatorChar);
 
             if (requestedKey.Length <= this._retranslationBasesAddress.AbsolutePath.Length)
             {

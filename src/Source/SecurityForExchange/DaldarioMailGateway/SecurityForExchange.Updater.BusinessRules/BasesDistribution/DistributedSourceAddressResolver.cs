@@ -2,7 +2,6 @@ namespace Updater.BusinessRules.SecurityForExchange.BasesDistribution
 {
     using System;
     using Enterprise.Common;
-    using Enterprise.Configuration.Subsets.Product;
     using Enterprise.UpdaterFacade.DistributedSourceAddressResolver;
 
     public class DistributedSourceAddressResolver : IDistributedSourceAddressResolver

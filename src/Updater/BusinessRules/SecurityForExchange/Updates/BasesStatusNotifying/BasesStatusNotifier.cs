@@ -5,7 +5,6 @@ using Common.Emailing;
 using Common.Notifications;
 using Configuration.SecurityForExchange;
 using Enterprise.Common;
-using Enterprise.Common.Collections;
 using Enterprise.Common.Logging;
 using Enterprise.Common.Mailing;
 using Enterprise.Common.Scheduling;
