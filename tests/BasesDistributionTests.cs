@@ -18,6 +18,7 @@ using Enterprise.Scheduling;
 using Enterprise.Scheduling.Remote;
 using Enterprise.UpdaterFacade;
 using Enterprise.UpdaterFacade.UpdaterServices;
+using Enterprise.UpdaterPDK.Interfaces;
 using Moq;
 using Updater.BusinessRules.SecurityForExchange.Antivirus;
 using Updater.BusinessRules.SecurityForExchange.BasesDistribution;
@@ -76,7 +77,7 @@ namespace Security.Tests
         public void Execute_UpdatesTheMirrorFromTheSettingsSourceSavesTheStatusAndFetches()
         {
             var issueDate = new DateTime(2026, 12, 10, 22, 0, 0);
-            _basesInformation.Setup(b => b.GetUpdateDate(It.Is<Enterprise.UpdaterPDK.Interfaces.BasesParametersWithInstructionSet>(p => p.Components.SequenceEqual(new[] { "AVS", "KAS" }))))
+            _basesInformation.Setup(b => b.GetUpdateDate(It.Is<BasesParametersWithInstructionSet>(p => p.Components.SequenceEqual(new[] { "AVS", "KAS" }))))
                 .Returns(issueDate);
             var controller = CreateController(UpdateSourceUsagePolicy.UserSpecifiedSource);
             _retranslator.Invocations.Clear();
@@ -144,7 +145,7 @@ namespace Security.Tests
             controller.Execute(TaskStartReason.OnDemand);
 
             AssertStatusSaved(resultCode, expectedState);
-            _basesInformation.Verify(b => b.GetUpdateDate(It.IsAny<Enterprise.UpdaterPDK.Interfaces.BasesParametersWithInstructionSet>()), Times.Never);
+            _basesInformation.Verify(b => b.GetUpdateDate(It.IsAny<BasesParametersWithInstructionSet>()), Times.Never);
             _retranslator.Verify(r => r.Fetch(), Times.Never);
         }
 
