@@ -51,8 +51,6 @@ namespace Enterprise.Common
 
     public static class Extensions
     {
-        public static void CarryAll(this Stream source, Stream destination) => source.CopyTo(destination);
-
         public static void DisposeIfDisposable(this object value) => (value as IDisposable)?.Dispose();
 
         public static bool IsNotBlank(this string value) => !string.IsNullOrWhiteSpace(value);

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 using BusinessRules.Antispam;
-using Enterprise.Common;
 using Enterprise.Common.Scanning;
 using Enterprise.ObjectStore;
 using Enterprise.Scanning.Antispam;
@@ -34,7 +33,7 @@ namespace Updater.BusinessRules.SecurityForExchange
             using (var messageStream = new MemoryStream(Encoding.UTF8.GetBytes(TestMessage)))
             using (var temporaryObjectStream = _objectStore.CreateObject())
             {
-                messageStream.CarryAll(temporaryObjectStream.Stream);
+                messageStream.CopyTo(temporaryObjectStream.Stream);
 
                 var kasConfiguration = _antispamConfigurationProvider.CreateKasConfiguration();
                 DisableExternalServicesUse(kasConfiguration);

@@ -173,7 +173,7 @@ namespace Updater.BusinessRules.SecurityForExchange.BasesDistribution
                 context.Response.ContentLength64 = file.Length;
                 context.Response.ContentType = "application/octet-stream";
 
-                file.CarryAll(context.Response.OutputStream);
+                file.CopyTo(context.Response.OutputStream);
             }
 
             CompleteRequest(context, 200);
