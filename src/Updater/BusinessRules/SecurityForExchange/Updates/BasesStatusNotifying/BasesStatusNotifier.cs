@@ -32,14 +32,14 @@ namespace Updater.BusinessRules.SecurityForExchange.Tasks
         {
             NotifyToEventLog(eventLogMessage, _parameters.BasesOutdateEventId, eventLogSeverity);
             NotifyByEmail(emailBody, emailSubject);
-            NotifyToReactiveLog();
+            NotifyToComponentLog();
             NotifyToKsc(_parameters.BasesOutdatedEventSettings, eventLogMessage);
         }
 
         public void NotifyUpToDate(string eventLogMessage)
         {
             NotifyToEventLog(eventLogMessage, _parameters.BasesUpToDateEventId, EventSeverity.Success);
-            NotifyToReactiveLog();
+            NotifyToComponentLog();
             NotifyToKsc(_parameters.BasesUpToDateEventSettings, eventLogMessage);
         }
 
@@ -57,7 +57,7 @@ namespace Updater.BusinessRules.SecurityForExchange.Tasks
             _parameters.EventLogger.Write(eventLogMessage, severity, "Updater", eventId);
         }
 
-        private void NotifyToReactiveLog()
+        private void NotifyToComponentLog()
         {
             _parameters.ComponentLogger.Write(_parameters.EventlogEventType);
             _parameters.ComponentLogger.Write(_parameters.EmailEventType);
